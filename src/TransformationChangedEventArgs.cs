@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 
-using ZalnoVex.ImageSet;
 
 namespace ZalnoVex.AnalysisApplication.Viewing
 {

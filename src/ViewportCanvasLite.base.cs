@@ -1,14 +1,6 @@
-using Common;
-using Common.Enums;
-using Common.Extensions;
-using Common.Interfaces;
-using Coordinate_Translator;
-using ImageSet.API;
 using ZalnoVex.AnalysisApplication.DefineEditDrawing;
 using ZalnoVex.AnalysisApplication.Helpers;
 using ZalnoVex.AnalysisApplication.MVVM;
-using ZalnoVex.AnalysisApplication.Viewing.DataModels;
-using ZalnoVex.AnalysisApplication.Viewing.DataModels.Commands;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
