@@ -111,6 +111,16 @@ namespace ZalnoVex.AnalysisApplication.ImageSet.Tests
         }
 
         [Fact]
+        public void SliceUnlikeTheFirstRaisesErrorNamingIt()
+        {
+            this.Write("unlike/1.pgm", Pgm(2, 1, 255, new[] { 1, 2 }, new[] { 3, 4 }));
+            string second = this.Write("unlike/2.pgm", Pgm(2, 1, 255, new[] { 1, 2 }));
+
+            Exception exception = Assert.ThrowsAny<Exception>(() => Manager.LoadImageSet(Path.GetDirectoryName(second)));
+            Assert.Contains(second, exception.Message);
+        }
+
+        [Fact]
         public void ReleaseDropsSamplesUpdateReadsThemBackForceRemoveRemoves()
         {
             Guid id = Manager.LoadImageSet(this.WriteSlicesFolder());
