@@ -33,9 +33,10 @@ namespace ZalnoVex.AnalysisApplication.ImageSet
         public GeneralImageInfo GeneralImageInfo { get; private set; }
 
         /// <summary>
-        /// Always false: a PGM file holds an image for each of its frames.
+        /// True while the frame holds no samples: they were dropped, or a stopped load left them
+        /// unread.
         /// </summary>
-        public bool IsImageMissing => false;
+        public bool IsImageMissing => !this.IsRawDataAvailable;
 
         /// <summary>
         /// True while the frame's samples are in memory.

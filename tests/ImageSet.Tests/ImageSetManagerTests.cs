@@ -130,6 +130,7 @@ namespace ZalnoVex.AnalysisApplication.ImageSet.Tests
 
             Manager.ReleaseImageSet(id, false);
             Assert.False(imageSet.Frames[5].IsRawDataAvailable);
+            Assert.True(imageSet.Frames[5].IsImageMissing);
             Assert.False(imageSet.FramesConverted);
 
             Manager.UpdateImageSetFrames(id);
