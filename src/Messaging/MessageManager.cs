@@ -26,13 +26,17 @@ namespace ZalnoVex.AnalysisApplication.Messaging
         }
 
         /// <summary>
-        /// Queues a message; <see cref="ShowPendingMessages"/> shows it.
+        /// Queues a message unless one with the same text is pending; <see cref="ShowPendingMessages"/>
+        /// shows it.
         /// </summary>
         public static void AddMessage(UserMessage message)
         {
             lock (m_PendingMessages)
             {
-                m_PendingMessages.Add(message);
+                if (!m_PendingMessages.Exists(pending => pending.Text == message.Text))
+                {
+                    m_PendingMessages.Add(message);
+                }
             }
         }
 
