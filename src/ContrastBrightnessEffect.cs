@@ -29,9 +29,9 @@ namespace ZalnoVex.AnalysisApplication.Viewing
 
         public void Clear()
         {
-            m_shader.ClearValue(InputProperty);
-            m_shader.ClearValue(BrightnessProperty);
-            m_shader.ClearValue(ContrastProperty);
+            this.ClearValue(InputProperty);
+            this.ClearValue(BrightnessProperty);
+            this.ClearValue(ContrastProperty);
         }
         public static readonly DependencyProperty InputProperty =
             ShaderEffect.RegisterPixelShaderSamplerProperty(

@@ -279,8 +279,8 @@ namespace ZalnoVex.AnalysisApplication.Viewing
         /// This is the on-screen size of the image: the unscaled overlay size times the zoom. For
         /// example, 600 at zoom 2 gives 1200. It is 0 before the controls exist.
         /// </summary>
-        public double ViewportImageHeight => m_OverlayCanvas?.ActualHeight * m_ScaleTransform.ScaleY ?? 0;
-        public double ViewportImageWidth => m_OverlayCanvas?.ActualWidth * m_ScaleTransform.ScaleX ?? 0;
+        public double ViewportImageHeight => m_OverlayCanvas?.ActualHeight * m_ScaleTransform?.ScaleY ?? 0;
+        public double ViewportImageWidth => m_OverlayCanvas?.ActualWidth * m_ScaleTransform?.ScaleX ?? 0;
         #endregion
 
         #region Delegate Event Methods
@@ -604,6 +604,12 @@ namespace ZalnoVex.AnalysisApplication.Viewing
             {
                 LoadControls();
             }
+            else if (m_BackgroundControlsAdded && m_ContrastBrightnessEffect == null)
+            {
+                // Unloading dropped the effect; a new one takes the current values.
+                m_ContrastBrightnessEffect = new ContrastBrightnessEffect() { Brightness = Brightness, Contrast = Contrast };
+                m_BackgroundImage.Effect = m_ContrastBrightnessEffect;
+            }
         }
 
         private void ViewportCanvasUnloadedEventHandler(object sender, RoutedEventArgs eventArgs)
@@ -611,7 +617,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
             if (m_ContrastBrightnessEffect != null)
             {
                 m_ContrastBrightnessEffect.Clear();
-                m_OverlayCanvas.Effect = null;
+                m_BackgroundImage.Effect = null;
                 m_ContrastBrightnessEffect = null;
             }
         }
