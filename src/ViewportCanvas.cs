@@ -83,12 +83,12 @@ namespace ZalnoVex.AnalysisApplication.Viewing
         /// <summary>
         /// The max brightness value.
         /// </summary>
-        private const double MAX_BRIGHTNESS_VALUE = 0d;
+        private const double MAX_BRIGHTNESS_VALUE = 100d;
 
         /// <summary>
         /// The max contrast value.
         /// </summary>
-        private const double MAX_CONTRAST_VALUE = 0d;
+        private const double MAX_CONTRAST_VALUE = 100d;
 
         /// <summary>
         /// The min brightness value.
@@ -148,6 +148,11 @@ namespace ZalnoVex.AnalysisApplication.Viewing
         /// The drawing layer.
         /// </summary>
         private ICanvasDrawingLayer m_DrawingLayer;
+
+        /// <summary>
+        /// Indicates whether the input handlers are attached; Loaded attaches them only once.
+        /// </summary>
+        private bool m_EventHandlersAttached;
 
         /// <summary>
         /// Indicates whether the background image is present.
@@ -1712,21 +1717,31 @@ namespace ZalnoVex.AnalysisApplication.Viewing
         /// <param name="e"> The e. </param>
         private void ViewportCanvasLoadedEventHandler ( object sender, EventArgs e )
         {
-            MouseWheel += ViewportCanvasMouseWheelEventHandler;
-            MouseRightButtonUp += ViewportCanvasMouseRightButtonUpEventHandler;
-            MouseRightButtonDown += ViewportCanvasMouseRightButtonDownEventHandler;
-            PreviewMouseMove += ViewportCanvasMouseMoveEventHandler;
-            MouseEnter += ViewportCanvasOnMouseEnterEventHandler;
-            PreviewMouseDown += OnPreviewMouseDownEventHandler;
-            MouseLeave += ( o, args ) => { CursorsManager.SetCursor( CursorTypes.SystemArrow ); };
+            if ( ! m_EventHandlersAttached )
+            {
+                m_EventHandlersAttached = true;
+                MouseWheel += ViewportCanvasMouseWheelEventHandler;
+                MouseRightButtonUp += ViewportCanvasMouseRightButtonUpEventHandler;
+                MouseRightButtonDown += ViewportCanvasMouseRightButtonDownEventHandler;
+                PreviewMouseMove += ViewportCanvasMouseMoveEventHandler;
+                MouseEnter += ViewportCanvasOnMouseEnterEventHandler;
+                PreviewMouseDown += OnPreviewMouseDownEventHandler;
+                MouseLeave += ( o, args ) => { CursorsManager.SetCursor( CursorTypes.SystemArrow ); };
 
-            PreviewKeyUp += ( o, args ) => m_DrawingLayer?.HandleKeyUp(args);
-            PreviewKeyDown += ( o, args ) => m_DrawingLayer?.HandleKeyDown(args);
+                PreviewKeyUp += ( o, args ) => m_DrawingLayer?.HandleKeyUp(args);
+                PreviewKeyDown += ( o, args ) => m_DrawingLayer?.HandleKeyDown(args);
+            }
 
             // Add the main background control
             if ( BackgroundImage != null && m_OverlayCanvas == null && ! m_BackgroundControlsAdded )
             {
                 LoadControls();
+            }
+            else if ( m_BackgroundControlsAdded && m_ContrastBrightnessEffect == null )
+            {
+                // Unloading dropped the effect; a new one takes the current values.
+                m_ContrastBrightnessEffect = new ContrastBrightnessEffect {Brightness = Brightness, Contrast = Contrast};
+                m_BackgroundImage.Effect = m_ContrastBrightnessEffect;
             }
         }
 
@@ -1835,9 +1850,8 @@ namespace ZalnoVex.AnalysisApplication.Viewing
                             m_ContrastBrightnessChanged = true;
                         }
 
-                        // The new values are clamped into the Min/Max property ranges. Both
-                        // defaults are 0, so the limits must be set for dragging to have any
-                        // effect.
+                        // The new values are clamped into the Min/Max property ranges, 0..100
+                        // by default.
                         if ( newContrast >= MinContrast && newContrast <= MaxContrast )
                         {
                             Contrast = newContrast;
@@ -1913,8 +1927,8 @@ namespace ZalnoVex.AnalysisApplication.Viewing
 
             IsContextMenuShown = true;
 
-            // This subscribes on every press, so handlers accumulate. Closing only clears
-            // IsContextMenuShown, so repeats are harmless.
+            // The handler is removed first, so each press leaves exactly one subscribed.
+            ContextMenu.Closed -= ContextMenuOnClosed;
             ContextMenu.Closed += ContextMenuOnClosed;
         }
 
@@ -1964,15 +1978,14 @@ namespace ZalnoVex.AnalysisApplication.Viewing
 
             var zoomFactor = TransformationInfo.ZoomFactor + zoom;
 
-            // The clamp uses the default constants, not the MinZoom and MaxZoom properties.
-            // ApplyZoomFactor then still rejects values outside those properties.
-            if (zoomFactor >= DEFAULT_MAX_ZOOM)
+            // The zoom is clamped to the MinZoom..MaxZoom range.
+            if (zoomFactor >= MaxZoom)
             {
-                zoomFactor = DEFAULT_MAX_ZOOM;
+                zoomFactor = MaxZoom;
             }
-            else if (zoomFactor <= DEFAULT_MIN_ZOOM)
+            else if (zoomFactor <= MinZoom)
             {
-                zoomFactor = DEFAULT_MIN_ZOOM;
+                zoomFactor = MinZoom;
             }
 
             // Rounding to two decimals prevents floating-point drift from accumulating, so the
@@ -2033,9 +2046,8 @@ namespace ZalnoVex.AnalysisApplication.Viewing
             if (m_ContrastBrightnessEffect != null)
             {
                 m_ContrastBrightnessEffect.Clear();
-                // The effect was attached to m_BackgroundImage, not the overlay canvas. Here it is
-                // only cleared and detached.
-                m_OverlayCanvas.Effect = null;
+                // The effect is detached from the image; Loaded gives the image a new one.
+                m_BackgroundImage.Effect = null;
                 m_ContrastBrightnessEffect = null;
             }
         }
