@@ -69,10 +69,14 @@ namespace ZalnoVex.AnalysisApplication.Viewing
 
 			// On an empty list the id is stored first, so the full-list check below can match
 			// straight away. In the one-pane layout this both records the id and replaces the
-			// first viewport with it.
+			// first viewport with it; with more panes the id is then recorded once and no more.
 			if (m_ImageSets.Count == 0)
 			{
 				m_ImageSets.Add(imageSetId);
+				if (numEmptyViewportToFill > 1)
+				{
+					return;
+				}
 			}
 			// When every slot is taken and none is empty, the new image set replaces the content
 			// of the first viewport instead of growing the list.
