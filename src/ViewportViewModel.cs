@@ -962,6 +962,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
         this.ContextMenuVisibility = value;
         this.RaisePropertyChanged(nameof (ViewportControlsVisibility));
         this.RaisePropertyChanged(nameof (NavigationControlsVisibility));
+        this.RaisePropertyChanged(nameof (SpaceControlsVisibility));
         this.RaisePropertyChanged(nameof (TimeControlsVisibility));
       }
     }
@@ -1097,10 +1098,12 @@ namespace ZalnoVex.AnalysisApplication.Viewing
     }
 
     /// <summary>
-    /// ImageSetId is cleared here, which also stops a loading thread that is waiting.
+    /// The frame loop is stopped and ImageSetId is cleared here, which also stops a loading
+    /// thread that is waiting and keeps its finished load off this viewport.
     /// </summary>
     public virtual void Dispose()
     {
+      this.StopAnimation();
       this.m_SettingsObserver = null;
       this.ClearAllEventHandlers();
       if (this.m_ImageSource != null)
@@ -1559,6 +1562,9 @@ namespace ZalnoVex.AnalysisApplication.Viewing
           return;
         Application.Current.Dispatcher.Invoke(DispatcherPriority.Render, new Action(() =>
         {
+          // A viewport cleared or disposed meanwhile has an empty ImageSetId and is left as it is.
+          if (this.ImageSetId == Guid.Empty)
+            return;
           // All wiring of the set and the bitmap source happens on the UI thread. The previous
           // ChangedEvent subscription is removed first so the handler is not attached twice.
           if (this.m_ImageSet != null)
