@@ -32,8 +32,8 @@ namespace ZalnoVex.AnalysisApplication.Viewing
 
         public void SetImageFrame(IImageFrame frame, IProcessingResult lut)
         {
-            // The same frame instance is not reprocessed, even if the LUT passed in has changed.
-            if (m_Frame == frame)
+            // The same frame instance with the same LUT is not reprocessed.
+            if (m_Frame == frame && m_Lut == lut)
             {
                 return;
             }
