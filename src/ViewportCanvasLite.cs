@@ -14,13 +14,12 @@ using Point = System.Windows.Point;
 using PointF = System.Drawing.PointF;
 using Size = System.Windows.Size;
 
-namespace ZalnoVex.AnalysisApplication.Viewing
-
 #pragma warning disable CA1063
+namespace ZalnoVex.AnalysisApplication.Viewing
 {
     public class ViewportCanvasLite : Canvas, IViewportCanvasBase
-    #region Variables
     {
+        #region Variables
         private const float DEFAULT_BRIGHTNESS = 50.0f;
         private const float DEFAULT_CONTRAST = 50.0f;
 
@@ -442,7 +441,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
         /// </summary>
         private bool ApplyPanFactor(Point panFactor)
         {
-            if (m_TranslateTransform?.X != null && m_TranslateTransform?.Y != null)
+            if (m_TranslateTransform != null)
             {
                 m_TranslateTransform.X -= panFactor.X;
                 m_TranslateTransform.Y -= panFactor.Y;
@@ -483,8 +482,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
 
         public bool ApplyZoomFactor(double zoomFactor, Point position, bool changePropertyValue)
         {
-            if (m_ScaleTransform?.ScaleX != null && m_ScaleTransform?.ScaleY != null &&
-                m_TranslateTransform?.X != null && m_TranslateTransform?.Y != null)
+            if (m_ScaleTransform != null && m_TranslateTransform != null)
             {
                 // normalize pan position to the position where the zoom was performed
                 m_TranslateTransform.X -= position.X * (zoomFactor - m_ScaleTransform.ScaleX);
