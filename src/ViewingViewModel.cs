@@ -226,15 +226,14 @@ namespace ZalnoVex.AnalysisApplication.Viewing
 			{
 				// An empty viewport takes the examination of the first non-empty image set in the
 				// list, or null when there is none.
-				var examinationId = (string) null;
+				string examinationId = null;
 				if (m_ImageSets != null)
 				{
-					foreach (var imageSetId_Loop_Variable in m_ImageSets)
+					foreach (var listedImageSetId in m_ImageSets)
 					{
-						var imageSetId_ = imageSetId_Loop_Variable;
-						if (imageSetId_ != Guid.Empty)
+						if (listedImageSetId != Guid.Empty)
 						{
-							var imageSet = ImageSetManager.Instance.GetImageSet(imageSetId_, false);
+							var imageSet = ImageSetManager.Instance.GetImageSet(listedImageSetId, false);
 
 							examinationId = imageSet.ExaminationID;
 							break;
