@@ -52,7 +52,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
     private int m_TimeFramesCount;
     private bool m_IsActive;
     private bool m_IsLooping;
-    private int m_TimerFps;
+    private int m_TimerIntervalMilliseconds;
     protected Thread m_LoadingThread;
     protected List<IImageFrame> m_Frames;
     private Visibility m_ViewportControlsVisibility;
@@ -92,7 +92,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
     public ViewportViewModel(Guid imageSetId)
     {
       this.ViewportLoaded = false;
-      this.LoadingText = NlsId.ApplicationLoadingImageSetsFileSubtitle.GetTranslation();
+      this.LoadingText = DEFAULT_FILE_LOADING_TEXT_KEY.GetTranslation();
       this.RelativeOverlayVisibleEnabled = true;
       this.LockRelativeOverlaysEnabled = true;
       this.FrameSpinnerEnabled = true;
@@ -104,7 +104,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
         return;
       this.ImageSetId = imageSetId;
       this.m_ExaminationId = imageSet.ExaminationID;
-      if (imageSet.IsLoading || imageSet.Frames == null || imageSet.Frames != null && imageSet.Frames.Count > 0 && !imageSet.Frames[imageSet.Frames.Count - 1].IsRawDataAvailable)
+      if (imageSet.IsLoading || imageSet.Frames == null || imageSet.Frames.Count > 0 && !imageSet.Frames[imageSet.Frames.Count - 1].IsRawDataAvailable)
       {
         this.LoadFrames(imageSet);
       }
@@ -857,7 +857,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
     {
       get
       {
-        return !(this.ImageSetId != Guid.Empty) || this.m_Frames == null || this.m_Frames.Count <= 0 ? 0 : this.m_TimeFramesCount;
+        return this.ImageSetId == Guid.Empty || this.m_Frames == null || this.m_Frames.Count <= 0 ? 0 : this.m_TimeFramesCount;
       }
     }
 
@@ -1192,7 +1192,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
       this.Contrast = 50f;
       // The observer keeps ImageZoomMode and ReverseZoomGesture bindings up to date when user
       // settings change. Dispose drops it.
-      this.m_SettingsObserver = new PropertyObserver<UserSettings>(SettingsUtils.UserSettings).RegisterHandler(n => (object) n.UseSmoothZoomMethod, new Action<UserSettings>(this.UseSmoothZoomMethodSettingChanged)).RegisterHandler(n => (object) n.ZoomInGesture, new Action<UserSettings>(this.UseZoomInGestureSettingChanged));
+      this.m_SettingsObserver = new PropertyObserver<UserSettings>(SettingsUtils.UserSettings).RegisterHandler(n => n.UseSmoothZoomMethod, new Action<UserSettings>(this.UseSmoothZoomMethodSettingChanged)).RegisterHandler(n => n.ZoomInGesture, new Action<UserSettings>(this.UseZoomInGestureSettingChanged));
       this.SnapshotTakenEvent += new EventHandler<SnapshotTakenEventArgs>(this.SnapshotTakenEventHandler);
       this.ImageSetInUse = imageSet.ImageSetID;
       this.m_SpaceFramesCount = imageSet.SpaceFramesCount;
@@ -1209,7 +1209,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
     protected virtual void CheckUpdateLoadingFlags(IImageSet imageSet, bool applySubtraction = false)
     {
       // Loading flags stay set until the frames are converted.
-      if (!(this.ImageSetId != Guid.Empty) || !imageSet.FramesConverted)
+      if (this.ImageSetId == Guid.Empty || !imageSet.FramesConverted)
         return;
       this.UpdateLoadingFlags();
     }
@@ -1289,7 +1289,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
 
     public void SetInitialFrame(Guid imageSetId)
     {
-      if (this.m_DefaultFrameNumberSet || !(imageSetId != Guid.Empty))
+      if (this.m_DefaultFrameNumberSet || imageSetId == Guid.Empty)
         return;
       IImageSet imageSet = ImageSetManager.Instance.GetImageSet(imageSetId, false);
       // A negative InitialFrameNumber, a missing set, or zero time frames falls back to the middle
@@ -1314,7 +1314,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
     {
       // When shown from outside, the overlay is refused if the menu hid it. Only the menu action
       // clears that flag.
-      if (this.FixedOverlayVisible == show || show && this.m_FixedOverlayHiddenByMenu & show)
+      if (this.FixedOverlayVisible == show || show && this.m_FixedOverlayHiddenByMenu)
         return;
       this.FixedOverlayVisible = show;
       this.RaisePropertyChanged(nameof (FixedOverlayVisible));
@@ -1581,7 +1581,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
           this.RaisePropertyChanged("IsLoading");
           // A null property name tells bindings that every property may have changed after
           // initialization.
-          this.RaisePropertyChanged((string) null);
+          this.RaisePropertyChanged(null);
         }));
       });
       this.m_LoadingThread.Start();
@@ -1604,13 +1604,12 @@ namespace ZalnoVex.AnalysisApplication.Viewing
         // The timer is null at this point, so the loop always continues.
         if (this.m_FrameLoopTimer != null)
           return;
-        // This value is a tick interval in milliseconds, not a frame rate. At 25 fps it is
-        // (int)(1000 / 25) = 40 ms. A rate of 0 makes the division infinite, and a negative rate
-        // gives a negative interval.
-        this.m_TimerFps = (int) (1000.0 / this.RequiredFps);
+        // The tick interval in milliseconds: at 25 fps it is (int)(1000 / 25) = 40 ms. A rate of 0
+        // makes the division infinite, and a negative rate gives a negative interval.
+        this.m_TimerIntervalMilliseconds = (int) (1000.0 / this.RequiredFps);
         this.m_FrameLoopTimer = new DispatcherTimer(DispatcherPriority.Normal)
         {
-          Interval = TimeSpan.FromMilliseconds(this.m_TimerFps)
+          Interval = TimeSpan.FromMilliseconds(this.m_TimerIntervalMilliseconds)
         };
         this.m_FrameLoopTimer.Tick += new EventHandler(this.FrameLoopTimerTickEventHandler);
         this.m_FrameLoopTimer.Start();
@@ -1702,7 +1701,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
     {
       IImageSet imageSet = ImageSetManager.Instance.GetImageSet(this.ImageSetId, false);
       // Ticks after clearing or before the frames exist are ignored.
-      if (!(this.ImageSetId != Guid.Empty) || imageSet == null || this.m_Frames == null || this.m_Frames.Count <= 0 || !this.IsLooping)
+      if (this.ImageSetId == Guid.Empty || imageSet == null || this.m_Frames == null || this.m_Frames.Count <= 0 || !this.IsLooping)
         return;
       if (this.LoopDirection == LoopDirection.TimeFrames)
       {
@@ -1727,7 +1726,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
       }
       else
       {
-        if (!(e.PropertyName == "Contrast"))
+        if (e.PropertyName != "Contrast")
           return;
         this.Contrast = this.ContrastBrightnessWindow.Contrast;
         this.RaisePropertyChanged(nameof (Contrast));

@@ -50,7 +50,7 @@ namespace ZalnoVex.AnalysisApplication.MVVM
         }
 
         /// <summary>
-        /// Takes the property name from an expression such as <c>n =&gt; (object)n.Property</c>; a
+        /// Takes the property name from an expression such as <c>n =&gt; n.Property</c>; a
         /// value-type property arrives inside the boxing Convert node.
         /// </summary>
         private static string GetPropertyName(Expression<Func<T, object>> property)
