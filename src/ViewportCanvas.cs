@@ -865,17 +865,17 @@ namespace ZalnoVex.AnalysisApplication.Viewing
             {
                 m_DrawingLayer = new CanvasDrawingLayer(this);
 
-                var lDrawingCanvas = (Canvas) m_DrawingLayer;
+                var drawingCanvas = (Canvas) m_DrawingLayer;
 
-                lDrawingCanvas.SetBinding(WidthProperty, new Binding("ActualWidth") {Source = this});
-                lDrawingCanvas.SetBinding(HeightProperty, new Binding("ActualHeight") {Source = this});
+                drawingCanvas.SetBinding(WidthProperty, new Binding("ActualWidth") {Source = this});
+                drawingCanvas.SetBinding(HeightProperty, new Binding("ActualHeight") {Source = this});
 
-                Panel.SetZIndex(lDrawingCanvas, DRAWING_LAYER_ZINDEX);
+                Panel.SetZIndex(drawingCanvas, DRAWING_LAYER_ZINDEX);
 
                 // The drawing layer goes directly after the background grid, so it must be created
                 // only after AddBackgroundControls has run. Otherwise IndexOf returns -1 and the
                 // layer is inserted at 0.
-                Children.Insert(Children.IndexOf(m_BackgroundImageGrid) + 1, lDrawingCanvas);
+                Children.Insert(Children.IndexOf(m_BackgroundImageGrid) + 1, drawingCanvas);
             }
 
             return m_DrawingLayer;
@@ -1824,9 +1824,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
                 }
                 else
                 {
-                    var isBackgroundImagePresent = m_IsBackgroundImagePresent;
-
-                    if (isBackgroundImagePresent)
+                    if (m_IsBackgroundImagePresent)
                     {
                         // A horizontal drag scales contrast relative to its current value.
                         // Example: contrast 50, step 5, 10 px to the right gives 50 + 50 × 0.02 ×
@@ -2002,10 +2000,9 @@ namespace ZalnoVex.AnalysisApplication.Viewing
         {
             GC.Collect();
 
-            var outerRectangle = m_OuterAreaHighlightRectangle;
             var position = e.GetPosition(this);
 
-            if ( !( outerRectangle.Contains( position ) ) &&
+            if ( !( m_OuterAreaHighlightRectangle.Contains( position ) ) &&
                  ( TransformationInfo.ZoomFactor > MinZoom ) && !LockPan )
             {
                 CursorInPanArea = true;
