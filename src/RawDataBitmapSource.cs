@@ -89,8 +89,8 @@ namespace ZalnoVex.AnalysisApplication.Viewing
         unsafe private void Allocate(IImageFrame frame)
         {
             CleanUp();
-            int width = (int)frame.GeneralImageInfo.ImageWidth;
-            int height = (int)frame.GeneralImageInfo.ImageHeight;
+            int width = frame.GeneralImageInfo.ImageWidth;
+            int height = frame.GeneralImageInfo.ImageHeight;
 
             // The checked arithmetic throws on overflow rather than allocating a wrapped-around
             // size; 4 bytes per Bgr32 pixel.

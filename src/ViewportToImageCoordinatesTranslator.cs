@@ -18,8 +18,7 @@ namespace ZalnoVex.AnalysisApplication.Viewing
                 return PointF.Empty;
 
             // The 0.5 shift maps pixel centres to whole coordinates. For example, with a 100-wide
-            // image drawn 200 wide at X 0, viewport X 1 gives 0.5 / 1 * ... = 1 / 200 * 100 - 0.5
-            // = 0.
+            // image drawn 200 wide at X 0, viewport X 1 gives 1 / 200 * 100 - 0.5 = 0.
             double imageCoordX = (pointToTranslate.X - imagePosition.X) / imageSize.Width * originalImageSize.Width - 0.5;
             double imageCoordY = (pointToTranslate.Y - imagePosition.Y) / imageSize.Height * originalImageSize.Height - 0.5;
 
